@@ -39,15 +39,13 @@ class HotRibbon : RibbonControl, IToolStrip
 		Dock = DockStyle.Fill;
 
 		var popupImage = Image.FromStream(GetType().Assembly.GetManifestResourceStream("popupbtn_default.png"));
-		// This is a second SuspendLayout with only one ResumeLayout, so layout stays suspended one
-		// level deeper after construction.
-		SuspendLayout();
 
 		var popupButton = new RibbonTab
 			{
 				Tag = popupImage
 			};
 		this.Controls.Add(popupButton);
+		PopupClicked += OnPopupClicked;
 
 		ResumeLayout ();
 	}

@@ -5,7 +5,7 @@ namespace mRibbon
 {
     /// <summary>
     /// The ribbon: a tab per RibbonTab. The popup tab, the one whose Tag is an image, shows that
-    /// image and is never selected: a click on it raises PopupClicked.
+    /// image, and a click on it raises PopupClicked instead of selecting it.
     /// </summary>
     public class RibbonControl : TabControl
     {
@@ -28,27 +28,27 @@ namespace mRibbon
         }
 
         /// <summary>
-        /// Shows the selected tab's page alone, also once tabs have been reordered.
+        /// Shows the selected tab's page alone, also once tabs have been reordered. (TabPage's
+        /// own Visible does nothing under Mono, hence the cast.)
         /// </summary>
         protected override void OnLayout(LayoutEventArgs levent)
         {
             base.OnLayout(levent);
-            foreach (Control page in TabPages)
-                page.Visible = page == SelectedTab && !(page.Tag is Image);
-        }
-
-        protected override void OnSelecting(TabControlCancelEventArgs e)
-        {
-            e.Cancel = e.TabPage != null && e.TabPage.Tag is Image;
-            base.OnSelecting(e);
+            // Mono lays out a removed tab's control before it moves the selected index.
+            if (SelectedIndex < TabCount)
+                for (int i = 0; i < TabCount; i++)
+                    ((Control)TabPages[i]).Visible = i == SelectedIndex && !(TabPages[i].Tag is Image);
         }
 
         protected override void OnMouseDown(MouseEventArgs e)
         {
-            base.OnMouseDown(e);
             for (int i = 0; i < TabCount; i++)
                 if (TabPages[i].Tag is Image && GetTabRect(i).Contains(e.Location))
+                {
                     PopupClicked?.Invoke(this);
+                    return;
+                }
+            base.OnMouseDown(e);
         }
     }
 }

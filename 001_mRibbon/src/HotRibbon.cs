@@ -204,8 +204,7 @@ class HotRibbon : RibbonControl, IToolStrip
 	{
 		// The slot's owner must be a Form, or the cast throws; the window buttons use it as the
 		// MDI parent.
-		Form mdiContainer = (Form)args.SlotInfo.ExtensionInfo.Object;
-		_mdiContainer = mdiContainer;
+		_mdiContainer = (Form)args.SlotInfo.ExtensionInfo.Object;
 	}
 
 	// Ad hoc way to create SystemMenu-actions
@@ -286,7 +285,7 @@ class HotRibbon : RibbonControl, IToolStrip
 
 	private RibbonButton CreateWindowButton(string text, string icon, EventHandler onClick)
 	{
-		var rbEx = new RibbonButton
+		var button = new RibbonButton
 		{
 			AutoSize = true,
 			Dock = DockStyle.Right,
@@ -294,21 +293,21 @@ class HotRibbon : RibbonControl, IToolStrip
 			TextAlign = ContentAlignment.BottomCenter
 		};
 
-		rbEx.Click += onClick;
+		button.Click += onClick;
 
 		// A missing resource gives a null stream, which makes the Icon constructor throw out of
 		// this method.
 		var imageStream = this.GetType().Assembly.GetManifestResourceStream(icon);
 		try
 		{
-			rbEx.Image = new Icon(imageStream, 64, 64).ToBitmap();
+			button.Image = new Icon(imageStream, 64, 64).ToBitmap();
 		}
 		finally
 		{
 			imageStream.Dispose();
 		}
 
-		return rbEx;
+		return button;
 	}
 
 	static string GetGroupName (MenuItemInfo menuItem)

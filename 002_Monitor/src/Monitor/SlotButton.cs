@@ -124,10 +124,9 @@ namespace Monitor
             {
                 double q = luminance <= 0.5 ? luminance*(1 + saturation) : luminance + saturation - luminance*saturation;
                 double p = 2*luminance - q;
-                int i;
-                double[] hues = new[] {hue + 0.33333333333333331, hue, hue - 0.33333333333333331};
+                double[] hues = new[] {hue + 1.0 / 3, hue, hue - 1.0 / 3};
                 double[] rgb = new double[3];
-                for (i = 0; i < 3; i++)
+                for (int i = 0; i < 3; i++)
                 {
                     if (hues[i] < 0)
                     {
@@ -147,7 +146,7 @@ namespace Monitor
                     }
                     else if ((3*hues[i]) < 2)
                     {
-                        rgb[i] = p + ((q - p)*(0.66666666666666663 - hues[i]))*6;
+                        rgb[i] = p + ((q - p)*(2.0 / 3 - hues[i]))*6;
                     }
                     else
                     {
@@ -164,15 +163,15 @@ namespace Monitor
                 green = 1;
             if (blue > 1)
                 blue = 1;
-            return Color.FromArgb(((int) (255*red)), ((int) (255*green)), ((int) (255*blue)));
+            return Color.FromArgb((int) (255*red), (int) (255*green), (int) (255*blue));
         }
 
         private Color GetColor(double luminance)
         {
-            Color hsl = HSL2RGB(BackColor.GetHue() / 360, BackColor.GetSaturation() / 1.5, BackColor.GetBrightness() * 1.025);
-            double red = hsl.R * luminance;
-            double green = hsl.G * luminance;
-            double blue = hsl.B * luminance;
+            Color color = HSL2RGB(BackColor.GetHue() / 360, BackColor.GetSaturation() / 1.5, BackColor.GetBrightness() * 1.025);
+            double red = color.R * luminance;
+            double green = color.G * luminance;
+            double blue = color.B * luminance;
             if (red > 255)
             {
                 red = 255;

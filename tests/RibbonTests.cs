@@ -53,10 +53,12 @@ public class RibbonTests : RuntimeTest
     public void R3_HotPluggedButtonComesAndGoesWithItsGroupAndUnplugRemovesTab()
     {
         Runtime.Register(typeof(IconAction));
+        HotRibbon ribbon = Ribbon;
+        ribbon.RemoveCreateBehavior(Slot("Plux.Action"));
+        ribbon.SetCreateBehavior(Slot("Plux.Action"), p => (string)p.ExtensionTypeInfo.ParamValues["MenuItem"]);
         Assert.NotNull(Button("&Icon"));
         Runtime.Deregister(typeof(IconAction));
         Assert.DoesNotContain(All(Ribbon), c => c.Name == "Tools" || c.Text == "&Icon");
-        HotRibbon ribbon = Ribbon;
         Slot("Plux.ToolStrip").PluggedPlugInfos[0].Unplug(Slot("Plux.ToolStrip"));
         Assert.DoesNotContain(ribbon.TabPages.Cast<TabPage>(), t => t.Text == "View");
         Assert.Null(ribbon.Parent);
@@ -84,6 +86,7 @@ public class RibbonTests : RuntimeTest
         Assert.False(toolbar.Checked);
         toolbar.PerformClick();
         Assert.IsType<HotRibbon>(toolStrip.PluggedPlugInfos.Single().ExtensionInfo.Object);
+        Assert.True(((Control)Ribbon.SelectedTab).Visible);
         view.ShowDropDown();
         Assert.True(toolbar.Checked);
         view.HideDropDown();

@@ -105,13 +105,15 @@ class HotRibbon : RibbonControl, IToolStrip
 	}
 
 	/// <summary>
-	/// The slot must have been set up before, or the dictionary lookup throws. Buttons of that tab
-	/// stay in menuItems.
+	/// The slot must have been set up before, or the dictionary lookup throws. Its plug types leave
+	/// menuItems with the tab, so the slot can be set up again.
 	/// </summary>
 	public void RemoveCreateBehavior (SlotInfo slot)
 	{
 		slot.Registered -= Registered;
 		slot.Deregistered -= Deregistered;
+		foreach (PlugTypeInfo plugType in slot.RegisteredPlugTypeInfos)
+			menuItems.Remove (plugType);
 		TabInfo tabInfo = tabs[slot];
 		Controls.Remove(tabInfo.Tab);
 		tabs.Remove (slot);

@@ -142,7 +142,8 @@ class HotRibbon : RibbonControl, IToolStrip
 			Type type = plugType.ExtensionTypeInfo.Type;
 			using (Stream stream = type.Assembly.GetManifestResourceStream (menuItem.Image))
 				try {
-					image = new Icon (stream, 64, 64).ToBitmap();
+					using (Icon icon = new Icon (stream, 64, 64))
+						image = icon.ToBitmap();
 				} catch {
 					Runtime.GetExtensionInfo (this).LogEvent (new LogEventArgs (
 						MessageType.Error, VerbosityLevel.Minimum,

@@ -80,6 +80,7 @@ public partial class PluginView : Form, IStartup
         toRemove.Visible = false;
         int pos = Controls.IndexOf(toRemove);
         Controls.Remove(toRemove);
+        toRemove.Dispose();
         _slots.Remove(e.ExtensionInfo);
         // Every tile after the removed one moves up one tile height to close the gap.
         while (pos < Controls.Count)

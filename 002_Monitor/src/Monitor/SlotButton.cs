@@ -198,13 +198,15 @@ namespace Monitor
         protected override void OnPaintBackground(PaintEventArgs e)
         {
             // Create a LinearGradientBrush using the source and destination colors.
-            System.Drawing.Drawing2D.LinearGradientBrush brush = new System.Drawing.Drawing2D.LinearGradientBrush(DisplayRectangle,
+            using (System.Drawing.Drawing2D.LinearGradientBrush brush = new System.Drawing.Drawing2D.LinearGradientBrush(DisplayRectangle,
                       Color.Transparent, Color.Transparent,
-                      System.Drawing.Drawing2D.LinearGradientMode.Vertical);
-            brush.InterpolationColors = _blend;
+                      System.Drawing.Drawing2D.LinearGradientMode.Vertical))
+            {
+                brush.InterpolationColors = _blend;
 
-            // Draw a rectangle that fills the entire client area.
-            e.Graphics.FillRectangle(brush, e.ClipRectangle);
+                // Draw a rectangle that fills the entire client area.
+                e.Graphics.FillRectangle(brush, e.ClipRectangle);
+            }
         }
 
         protected override void Dispose(bool disposing)
